@@ -1,9 +1,6 @@
 using System;
 using System.Threading.Tasks;
 using MQTTnet;
-using MQTTnet.Client;
-using MQTTnet.Client.Options;
-using MQTTnet.Client.Publishing;
 using Volo.Abp.DependencyInjection;
 using Microsoft.Extensions.Options;
 
@@ -16,7 +13,7 @@ namespace Zalvotia.Ics.SmartVoice.MqttKit
         public MyMqttClient(IOptions<MqttConfig> config)
         {
             _config = config.Value;
-            _client = new MqttFactory().CreateMqttClient();
+            _client = new MqttClientFactory().CreateMqttClient();
         }
 
         /// <summary>
@@ -41,7 +38,7 @@ namespace Zalvotia.Ics.SmartVoice.MqttKit
         public async Task<MqttClientPublishResult> PublishAsync(string topic, string payload)
         {
             await ConnectAsync();
-            return await _client.PublishAsync(topic, payload);
+            return await _client.PublishStringAsync(topic, payload);
         }
 
         /// <summary>
@@ -50,7 +47,7 @@ namespace Zalvotia.Ics.SmartVoice.MqttKit
         public async Task<MqttClientPublishResult> PublishAsync(string topic, byte[] payload)
         {
             await ConnectAsync();
-            return await _client.PublishAsync(topic, payload);
+            return await _client.PublishBinaryAsync(topic, payload);
         }
     }
 }

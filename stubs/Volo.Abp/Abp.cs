@@ -1,4 +1,4 @@
-// Stand-in for ABP (Volo.Abp), which no registry here serves: only the parts this module calls.
+// Stand-in for ABP (Volo.Abp), which no registry here serves.
 using System.Linq;
 using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;
@@ -47,7 +47,6 @@ namespace Microsoft.Extensions.DependencyInjection
         {
             foreach (var type in typeof(TStartupModule).Assembly.GetTypes().Where(t => !t.IsAbstract && typeof(ITransientDependency).IsAssignableFrom(t)))
             {
-                services.AddTransient(type);
                 services.AddTransient(type.GetInterface("I" + type.Name) ?? type, type);
             }
             new TStartupModule { Services = services }.ConfigureServices(new ServiceConfigurationContext { Services = services });

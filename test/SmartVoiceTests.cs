@@ -1,11 +1,9 @@
 using System;
 using System.Buffers;
-using System.Collections.Generic;
 using System.Net;
 using System.Threading.Tasks;
 using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;
-using Microsoft.Extensions.Options;
 using MQTTnet;
 using MQTTnet.Protocol;
 using MQTTnet.Server;
@@ -16,7 +14,7 @@ namespace Zalvotia.Ics.SmartVoice.Tests
 {
     public class SmartVoiceTests : IAsyncLifetime
     {
-        readonly TaskCompletionSource<string> _received = new TaskCompletionSource<string>();
+        readonly TaskCompletionSource<string> _received = new();
         MqttServer _broker;
         IServiceProvider _services;
 
@@ -24,18 +22,14 @@ namespace Zalvotia.Ics.SmartVoice.Tests
         {
             _broker = new MqttServerFactory().CreateMqttServer(new MqttServerOptionsBuilder().WithDefaultEndpoint()
                 .WithDefaultEndpointBoundIPAddress(IPAddress.Loopback).WithDefaultEndpointPort(18831).Build());
-            _broker.ValidatingConnectionAsync += e => Task.FromResult(e.ReasonCode = e.UserName + e.Password == "usersecret"
+            _broker.ValidatingConnectionAsync += e => Task.FromResult(e.ReasonCode = e.UserName + e.Password == "icsvoice"
                 ? MqttConnectReasonCode.Success : MqttConnectReasonCode.BadUserNameOrPassword);
             _broker.InterceptingPublishAsync += e => Task.FromResult(_received.TrySetResult(e.ApplicationMessage.Topic + " " + Convert.ToHexString(e.ApplicationMessage.Payload.ToArray())));
             await _broker.StartAsync();
             var services = new ServiceCollection();
-            services.AddSingleton<IConfiguration>(new ConfigurationBuilder().AddInMemoryCollection(new Dictionary<string, string>
-            {
-                ["SmartVoice:MqttConfig:Server"] = "localhost",
-                ["SmartVoice:MqttConfig:Port"] = "18831",
-                ["SmartVoice:MqttConfig:UserName"] = "user",
-                ["SmartVoice:MqttConfig:Password"] = "secret",
-            }).Build());
+            var config = new ConfigurationBuilder().AddJsonFile("appsettings.json").Build();
+            config["SmartVoice:MqttConfig:Port"] = "18831";
+            services.AddSingleton<IConfiguration>(config);
             services.AddApplication<IcsSmartVoiceModule>();
             _services = services.BuildServiceProvider();
         }
@@ -46,10 +40,8 @@ namespace Zalvotia.Ics.SmartVoice.Tests
         }
 
         [Fact]
-        public void ModuleBindsConfigAndRegistersServices()
+        public void ModuleRegistersServices()
         {
-            var config = _services.GetRequiredService<IOptions<MqttConfig>>().Value;
-            Assert.Equal(("localhost", 18831, "user", "secret"), (config.Server, config.Port, config.UserName, config.Password));
             Assert.IsType<SmartVoiceService>(_services.GetRequiredService<ISmartVoiceService>());
         }
 

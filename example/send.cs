@@ -1,9 +1,8 @@
 #:project ../src/Zalvotia.Ics.SmartVoice.csproj
-using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;
+using Microsoft.Extensions.Hosting;
 using Zalvotia.Ics.SmartVoice;
 
-var services = new ServiceCollection();
-services.AddSingleton<IConfiguration>(new ConfigurationBuilder().AddJsonFile(Path.GetFullPath("appsettings.json")).Build());
-services.AddApplication<IcsSmartVoiceModule>();
-await services.BuildServiceProvider().GetRequiredService<ISmartVoiceService>().SendAsync(args[0], int.Parse(args[1]), int.Parse(args[2]));
+var builder = Host.CreateApplicationBuilder();
+builder.Services.AddApplication<IcsSmartVoiceModule>();
+await builder.Build().Services.GetRequiredService<ISmartVoiceService>().SendAsync(args[0], int.Parse(args[1]), int.Parse(args[2]));

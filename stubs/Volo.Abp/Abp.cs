@@ -40,7 +40,7 @@ namespace Microsoft.Extensions.DependencyInjection
     {
         public static IConfiguration GetConfiguration(this IServiceCollection services)
         {
-            return (IConfiguration)services.Last(d => d.ServiceType == typeof(IConfiguration)).ImplementationInstance;
+            return services.BuildServiceProvider().GetService<IConfiguration>();
         }
 
         public static void AddApplication<TStartupModule>(this IServiceCollection services) where TStartupModule : AbpModule, new()

@@ -1,9 +1,8 @@
 using System;
-using System.Buffers;
 using System.Net;
 using System.Threading.Tasks;
-using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;
+using Microsoft.Extensions.Hosting;
 using MQTTnet;
 using MQTTnet.Protocol;
 using MQTTnet.Server;
@@ -12,31 +11,25 @@ using Zalvotia.Ics.SmartVoice.MqttKit;
 
 namespace Zalvotia.Ics.SmartVoice.Tests
 {
-    public class SmartVoiceTests : IAsyncLifetime
+    public class SmartVoiceTests
     {
+        static readonly MqttServer _broker = new MqttServerFactory().CreateMqttServer(new MqttServerOptionsBuilder().WithDefaultEndpoint()
+            .WithDefaultEndpointBoundIPAddress(IPAddress.Loopback).WithDefaultEndpointPort(18831).Build());
+        static readonly Task _started = _broker.StartAsync();
         readonly TaskCompletionSource<string> _received = new();
-        MqttServer _broker;
+        int _count = 1;
         IServiceProvider _services;
 
-        public async Task InitializeAsync()
+        public SmartVoiceTests()
         {
-            _broker = new MqttServerFactory().CreateMqttServer(new MqttServerOptionsBuilder().WithDefaultEndpoint()
-                .WithDefaultEndpointBoundIPAddress(IPAddress.Loopback).WithDefaultEndpointPort(18831).Build());
             _broker.ValidatingConnectionAsync += e => Task.FromResult(e.ReasonCode = e.UserName + e.Password == "icsvoice"
                 ? MqttConnectReasonCode.Success : MqttConnectReasonCode.BadUserNameOrPassword);
-            _broker.InterceptingPublishAsync += e => Task.FromResult(_received.TrySetResult(e.ApplicationMessage.Topic + " " + Convert.ToHexString(e.ApplicationMessage.Payload.ToArray())));
-            await _broker.StartAsync();
-            var services = new ServiceCollection();
-            var config = new ConfigurationBuilder().AddJsonFile("appsettings.json").Build();
-            config["SmartVoice:MqttConfig:Port"] = "18831";
-            services.AddSingleton<IConfiguration>(config);
-            services.AddApplication<IcsSmartVoiceModule>();
-            _services = services.BuildServiceProvider();
-        }
-
-        public Task DisposeAsync()
-        {
-            return _broker.StopAsync();
+            _broker.InterceptingPublishAsync += e => Task.FromResult(--_count == 0 && _received.TrySetResult(e.ApplicationMessage.Topic + " " + Convert.ToHexString(e.ApplicationMessage.Payload.FirstSpan)));
+            _started.Wait();
+            var builder = Host.CreateApplicationBuilder();
+            builder.Configuration["SmartVoice:MqttConfig:Port"] = "18831";
+            builder.Services.AddApplication<IcsSmartVoiceModule>();
+            _services = builder.Build().Services;
         }
 
         [Fact]
@@ -50,7 +43,9 @@ namespace Zalvotia.Ics.SmartVoice.Tests
         [InlineData(2, "82")]
         public async Task SendAsyncPublishesVoiceFrame(int node, string nodeByte)
         {
-            await _services.GetRequiredService<ISmartVoiceService>().SendAsync("DEV001", node, 5);
+            _count = 2;
+            await Task.WhenAll(_services.GetRequiredService<ISmartVoiceService>().SendAsync("DEV001", node, 5), _services.GetRequiredService<ISmartVoiceService>().SendAsync("DEV001", node, 5));
+            Assert.Single(await _broker.GetClientsAsync());
             Assert.Equal($"ics/voice/rep/v1/DEV001 0A0002{nodeByte}01050000", await _received.Task.WaitAsync(TimeSpan.FromSeconds(5)));
         }
 

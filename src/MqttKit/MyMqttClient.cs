@@ -1,4 +1,5 @@
 using System;
+using System.Threading;
 using System.Threading.Tasks;
 using MQTTnet;
 using Volo.Abp.DependencyInjection;
@@ -9,11 +10,11 @@ namespace Zalvotia.Ics.SmartVoice.MqttKit
     public class MyMqttClient : ITransientDependency
     {
         private readonly MqttConfig _config;
-        static IMqttClient _client;
+        static readonly IMqttClient _client = new MqttClientFactory().CreateMqttClient();
+        static readonly SemaphoreSlim _lock = new(1, 1);
         public MyMqttClient(IOptions<MqttConfig> config)
         {
             _config = config.Value;
-            _client = new MqttClientFactory().CreateMqttClient();
         }
 
         /// <summary>
@@ -27,7 +28,18 @@ namespace Zalvotia.Ics.SmartVoice.MqttKit
                     .WithTcpServer(_config.Server, _config.Port)
                     .WithCredentials(_config.UserName, _config.Password)
                     .Build();
-                await _client.ConnectAsync(options);
+                await _lock.WaitAsync();
+                try
+                {
+                    if (!_client.IsConnected)
+                    {
+                        await _client.ConnectAsync(options);
+                    }
+                }
+                finally
+                {
+                    _lock.Release();
+                }
             }
         }
         /// <summary>
